@@ -45,12 +45,12 @@ public class ActivatorLibTests
         string code = KeyManager.GenerateProductCode();
         string other = KeyManager.GenerateProductCode();
         string monthly = KeyManager.GenerateActivationKey(code, Password, true);
-        string signature = monthly.Split('|')[0];
-        long ticks = long.Parse(monthly.Split('|')[1]);
+        string[] parts = monthly.Split('|');
+        long ticks = long.Parse(parts[1]);
         Assert.False(KeyManager.ValidateActivationKey(other, KeyManager.GenerateActivationKey(code, Password, false), Password));
         Assert.False(KeyManager.ValidateActivationKey(other, monthly, Password));
-        Assert.False(KeyManager.ValidateActivationKey(code, $"{signature}|{ticks + 1}", Password));
-        Assert.False(KeyManager.ValidateActivationKey(code, $"{signature}|abc", Password));
+        Assert.False(KeyManager.ValidateActivationKey(code, $"{parts[0]}|{ticks + 1}", Password));
+        Assert.False(KeyManager.ValidateActivationKey(code, $"{parts[0]}|abc", Password));
 
         // The library only signs expiries ahead, so a past one is signed here as KeyManager does.
         long past = DateTime.UtcNow.AddDays(-1).Ticks;
